@@ -91,10 +91,21 @@ namespace Talrenia.Attachments.Storage.Sql
                 .Select(a => a.BinaryData)
                 .Take(1)
                 .CreateDbCommand();
-            // ShowPlaceholder is not used on this path, so a missing row is not replaced by the
-            // placeholder image.
-            Stream stream = new SqlStream(cmd);
-            return stream;
+            // A missing row surfaces as an exception here, which the catch turns into the
+            // placeholder when asked, as in DownloadAsync.
+            try
+            {
+                Stream stream = new SqlStream(cmd);
+                return stream;
+            }
+            catch
+            {
+                if (ShowPlaceholder)
+                {
+                    return new MemoryStream(await UnavailableImageAsync());
+                }
+                throw;
+            }
         }
 
         public override async Task<UploadResult<TKey>> UploadAsync(byte[] data, string FileName, string Subdirectory, CancellationToken cancellationToken = default)
@@ -175,9 +186,10 @@ namespace Talrenia.Attachments.Storage.Sql
                 catch(OperationCanceledException)
                 {
                     // On cancellation the already saved attachment row is deleted so no attachment
-                    // is left without data; the ID is still returned.
+                    // is left without data, and the cancellation reaches the caller.
                     db.Attachment.Remove(model);
                     await db.SaveChangesAsync();
+                    throw;
                 }
             }
 

@@ -109,4 +109,12 @@ public class SqlAttachmentsTests : IDisposable
         using var stream = await attachments.DownloadStreamingAsync(id, false);
         Assert.Equal("data", new StreamReader(stream).ReadToEnd());
     }
+
+    [Fact]
+    public async Task MissingStreamsOnlyAsPlaceholder()
+    {
+        await Assert.ThrowsAnyAsync<Exception>(() => attachments.DownloadStreamingAsync(1, false));
+        using var stream = await attachments.DownloadStreamingAsync(1, true);
+        Assert.Equal(File.ReadAllBytes(options.UnavailableImagePath), new BinaryReader(stream).ReadBytes(1000));
+    }
 }
