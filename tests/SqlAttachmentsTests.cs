@@ -46,12 +46,14 @@ public class SqlAttachmentsTests : IDisposable
         }
     }
 
+    async Task<int> Upload(string FileName) => (await attachments.UploadAsync(Encoding.ASCII.GetBytes("data"), FileName, "dir")).IDAttachment;
+
     async Task<string> Stored(int id) => Encoding.ASCII.GetString(await attachments.DownloadAsync(id, false));
 
     [Fact]
     public async Task UploadedBytesDownload()
     {
-        var id = (await attachments.UploadAsync(Encoding.ASCII.GetBytes("data"), "f.txt", "dir")).IDAttachment;
+        var id = await Upload("f.txt");
         Assert.Equal("data", await Stored(id));
     }
 
@@ -70,7 +72,7 @@ public class SqlAttachmentsTests : IDisposable
     public async Task PreprocessorsRunInOrderOnTheNamesBeforeThem()
     {
         attachments.Preprocessors.AddRange(new[] { new Step(".a", ".b"), new Step(".x", ".y"), new Step(".b", ".c") });
-        var id = (await attachments.UploadAsync(Encoding.ASCII.GetBytes("data"), "f.a", "dir")).IDAttachment;
+        var id = await Upload("f.a");
         Assert.Equal("data.b.c", await Stored(id));
         Assert.Equal("f.c", (await db.Attachment.FindAsync(id)).FileName);
     }
@@ -78,7 +80,7 @@ public class SqlAttachmentsTests : IDisposable
     [Fact]
     public async Task CopyKeepsContentAndSourceMetadata()
     {
-        var id = (await attachments.UploadAsync(Encoding.ASCII.GetBytes("data"), "f.txt", "dir")).IDAttachment;
+        var id = await Upload("f.txt");
         var source = await db.Attachment.FindAsync(id);
         source.Description = "description";
         source.AttachmentTypeCode = "type";
@@ -96,7 +98,7 @@ public class SqlAttachmentsTests : IDisposable
     [Fact]
     public async Task DeletedDownloadsOnlyAsPlaceholder()
     {
-        var id = (await attachments.UploadAsync(Encoding.ASCII.GetBytes("data"), "f.txt", "dir")).IDAttachment;
+        var id = await Upload("f.txt");
         await attachments.DeleteAsync(id);
         await Assert.ThrowsAnyAsync<Exception>(() => attachments.DownloadAsync(id, false));
         Assert.Equal(File.ReadAllBytes(options.UnavailableImagePath), await attachments.DownloadAsync(id, true));
@@ -105,7 +107,7 @@ public class SqlAttachmentsTests : IDisposable
     [Fact]
     public async Task DownloadsAsStream()
     {
-        var id = (await attachments.UploadAsync(Encoding.ASCII.GetBytes("data"), "f.txt", "dir")).IDAttachment;
+        var id = await Upload("f.txt");
         using var stream = await attachments.DownloadStreamingAsync(id, false);
         Assert.Equal("data", new StreamReader(stream).ReadToEnd());
     }
