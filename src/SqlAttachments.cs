@@ -164,7 +164,7 @@ namespace Talrenia.Attachments.Storage.Sql
             await db.SaveChangesAsync();
 
             var conn = db.Database.GetDbConnection();
-            await conn.OpenAsync();
+            await db.Database.OpenConnectionAsync();
             using (var cmd = conn.CreateCommand())
             {
                 cmd.Connection = conn;
@@ -190,6 +190,10 @@ namespace Talrenia.Attachments.Storage.Sql
                     db.Attachment.Remove(model);
                     await db.SaveChangesAsync();
                     throw;
+                }
+                finally
+                {
+                    await db.Database.CloseConnectionAsync();
                 }
             }
 
