@@ -95,8 +95,7 @@ namespace Talrenia.Attachments.Storage.Sql
             // placeholder when asked, as in DownloadAsync.
             try
             {
-                Stream stream = new SqlStream(cmd);
-                return stream;
+                return new SqlStream(cmd);
             }
             catch
             {
